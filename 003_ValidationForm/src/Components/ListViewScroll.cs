@@ -1,0 +1,20 @@
+using System.Windows.Controls;
+
+namespace ValidationForm.Components
+{
+    class ListViewScroll : ListView
+    {
+        public ListViewScroll()
+        {
+            SelectionChanged += ListBoxScroll_SelectionChanged;
+        }
+
+        /// <summary>
+        /// Brings each new selection into view, including selections set from code.
+        /// </summary>
+        private void ListBoxScroll_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ScrollIntoView(SelectedItem);
+        }
+    }
+}
