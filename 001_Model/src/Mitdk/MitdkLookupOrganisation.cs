@@ -148,4 +148,28 @@ namespace Model.Mitdk
 			return ret;
 		}
 	}
+
+	/// <summary>
+	/// Contact group from mitdk lookup; groups nest through Parent
+	/// </summary>
+	public class MitdkLookupOrganisationContactGroup
+	{
+		/// <summary>
+		/// Name of the group
+		/// </summary>
+		[JsonProperty("name")]
+		public string Name { get; set; }
+
+		/// <summary>
+		/// Only an explicit false hides the group
+		/// </summary>
+		[JsonProperty("visible")]
+		public bool? Visible { get; set; }
+
+		/// <summary>
+		/// The group this group belongs to
+		/// </summary>
+		[JsonProperty("parent")]
+		public MitdkLookupOrganisationContactGroup Parent { get; set; }
+	}
 }
