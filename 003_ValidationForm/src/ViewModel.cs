@@ -1053,7 +1053,7 @@ namespace ValidationForm
 
                         if (task.Exception != null)
                         {
-                            var exception = task.Exception;
+                            Exception exception = task.Exception;
                             // Only one level of wrapping is removed to reach the real cause for
                             // the tooltip.
                             if (exception.InnerException != null)

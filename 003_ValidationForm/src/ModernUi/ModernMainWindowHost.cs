@@ -92,9 +92,9 @@ namespace ValidationForm.ModernUi
             IRecipientSuggestionSource suggestionSource = null)
         {
             var liveViewInfo = new ModernLiveViewInfo();
-            // The ViewModel is always built with useNgDp set to true and with its own
+            // The ViewModel is always built with isFullGui set to true and with its own
             // ModernLiveViewInfo.
-            var viewModel = new ViewModel(version, dataAccess, uiStringProvider, searchProvider, validator, sendersTask, ngDpLookup, ngDpMessageHeaderInfo, mitdkLookup, mitdkMessageHeaderInfo, subject, onlyInternalRecipientsAllowedNgDp, onlyInternalRecipientsAllowedMitdk, liveViewInfo, mainDocumentList, initialReceivers, rmsEncryptionActive, rmsEncryptionLabelName, useNgDp: true, suggestionSource: suggestionSource)
+            var viewModel = new ViewModel(version, dataAccess, uiStringProvider, searchProvider, validator, sendersTask, ngDpLookup, ngDpMessageHeaderInfo, mitdkLookup, mitdkMessageHeaderInfo, subject, onlyInternalRecipientsAllowedNgDp, onlyInternalRecipientsAllowedMitdk, liveViewInfo, mainDocumentList, initialReceivers, rmsEncryptionActive, rmsEncryptionLabelName, isFullGui: true, suggestionSource: suggestionSource)
             {
                 RecipientSync = recipientSync
             };
