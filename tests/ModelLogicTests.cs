@@ -60,6 +60,7 @@ namespace Tests
         [InlineData("an..na@firm.dk", false)]
         [InlineData("anna@firm.d", false)]
         [InlineData("anna@firm", false)]
+        [InlineData("@firm.dk", false)]
         [InlineData(null, false)]
         public void Checks_the_form_of_a_mail_address(string address, bool valid)
         {

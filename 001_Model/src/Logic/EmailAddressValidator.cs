@@ -13,7 +13,7 @@ namespace Model.Logic
 		/// in an unquoted local part. The address must end in a dot followed by at least two
 		/// letters.
 		/// </summary>
-		private const string Pattern = @"^(?!\.)(""([^""\r\\]|\\[""\r\\])*""|([-a-zÖÄÜÉöäüéÆØÅæøå0-9!#$%&'*+/=?^_`{|}~]|(?<!\.)\.)*)(?<!\.)@[a-zÖÄÜÉöäüéÆØÅæøå0-9][\w\.-]*[a-zÖÄÜÉöäüéÆØÅæøå0-9]*\.[a-z][a-z]*[a-z]$";
+		private const string Pattern = @"^(?!\.)(""([^""\r\\]|\\[""\r\\])*""|([-a-zÖÄÜÉöäüéÆØÅæøå0-9!#$%&'*+/=?^_`{|}~]|(?<!\.)\.)+)(?<!\.)@[a-zÖÄÜÉöäüéÆØÅæøå0-9][\w\.-]*[a-zÖÄÜÉöäüéÆØÅæøå0-9]*\.[a-z][a-z]*[a-z]$";
 	
 		private static readonly Regex Regex = new Regex(Pattern, RegexOptions.IgnoreCase);
 
