@@ -175,10 +175,10 @@ namespace ValidationForm
                 RemovedTlsRecipeints = true;
             }
 
-            // The list instance is mutated in place, so the change event is raised by hand; the
-            // setter is not called.
-            AddressesToApprove.Remove(item);
-            OnPropertyChanged("AddressesToApprove");
+            // A new list is set, since WPF does not re-read an ItemsSource that is the same instance.
+            var remaining = AddressesToApprove.ToList();
+            remaining.Remove(item);
+            AddressesToApprove = remaining;
 
             _onRemoveFromParent?.Invoke(item);
 

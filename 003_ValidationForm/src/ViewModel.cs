@@ -142,12 +142,13 @@ namespace ValidationForm
             // continuation.
             sendersTask.ContinueWith(r =>
             {
-                // On failure the loading label switches to the error text and nothing below runs,
-                // so Senders and the sub-view models stay unset.
+                // On failure the loading label switches to the error text and nothing else below
+                // runs, so Senders and the sub-view models stay unset; initialization still ends.
                 if (r.Exception != null)
                 {
                     Log.Error(r.Exception, "Failed load SecureMailBoxes via REST API");
                     LoadingLabel = _uiStringProvider.GetString("status_loading_error").Result;
+                    _initializationDone = true;
                     return;
                 }
 
@@ -1784,6 +1785,12 @@ namespace ValidationForm
         public override bool StartProcess()
         {
             WaitOnInitializeDone();
+
+            // Without a sender no row is started, so there would be nothing to wait for.
+            if (SelectedSender == null)
+            {
+                return false;
+            }
 
             // Swaps in the default synchronization context on this thread. Continuations then do
             // not queue to the dispatcher while this thread blocks in the waits below.
