@@ -170,7 +170,7 @@ namespace Tests
             var withContactPoint = new Sender { senderID = "12345678", ContactPoint = new ContactPoint { contactPointID = "cp9" } };
 
             Assert.Equal("010190xxxx@12345678.Mitdk.Digital-Post.dk", new MitdkRecipient { Recipient = new Recipient { recipientID = "0101901234", ContactPoint = new ContactPoint { contactPointID = "x" } } }.CreateMailAddress(sender));
-            Assert.Equal("87654321.cp1@cp9.Mitdk.Digital-Post.dk", new MitdkRecipient { Recipient = new Recipient { recipientID = "87654321", ContactPoint = new ContactPoint { contactPointID = "cp1" } } }.CreateMailAddress(withContactPoint));
+            Assert.Equal("87654321.cp1@12345678.cp9.Mitdk.Digital-Post.dk", new MitdkRecipient { Recipient = new Recipient { recipientID = "87654321", ContactPoint = new ContactPoint { contactPointID = "cp1" } } }.CreateMailAddress(withContactPoint));
             Assert.Equal("87654321@12345678.Mitdk.Digital-Post.dk", new MitdkRecipient { Recipient = new Recipient { recipientID = "87654321" } }.CreateMailAddress(sender));
         }
     }

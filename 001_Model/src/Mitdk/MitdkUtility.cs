@@ -68,11 +68,11 @@ namespace Model.Mitdk
 						? Recipient.recipientID
 						: Recipient.recipientID + "." + Recipient.ContactPoint.contactPointID;
 
-			// The sender's contact point id, when present, replaces the sender id entirely rather
-			// than being appended to it.
+			// The sender's contact point id, when present, is appended to the sender id, as for the
+			// recipient.
 			var senderId = string.IsNullOrWhiteSpace(sender?.ContactPoint?.contactPointID)
 				? sender.senderID
-				: sender.ContactPoint?.contactPointID;
+				: sender.senderID + "." + sender.ContactPoint.contactPointID;
 
 			return recipientId + "@" + senderId + "." + MitdkDigitalPostDkDomain;
 		}
