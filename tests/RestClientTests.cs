@@ -113,6 +113,11 @@ namespace Tests
 
             Assert.Equal("stored 1", await Client().SendMailDetails(details));
             _http.ShouldHaveCalled(Api + "/maildetails").WithVerb(HttpMethod.Post).WithRequestJson(details);
+
+            // A failed send is not retried, since the server may already have the mail.
+            _http.RespondWith("down", 500);
+            await Assert.ThrowsAsync<FlurlHttpException>(() => Client().SendMailDetails(details));
+            _http.ShouldHaveCalled(Api + "/maildetails").Times(2);
         }
 
         [Fact]

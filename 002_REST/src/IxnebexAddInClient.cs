@@ -68,11 +68,8 @@ namespace REST
         // Udsender en mail
         public async Task<string> SendMailDetails(MailDetailsDto details)
       {
-        // Sending goes through the retry wrapper, so a failure after the server has received the
-        // mail may send it again.
-        var mailResult = await AsyncRetryHelper.RetryOnExceptionAsync(async () => 
-          await client.Create("maildetails").PostJsonAsync(details).ReceiveString()
-        , () => client.HasAlternativeUrl, () => client.SwitchToAlternativeUrl(), 2);
+        // One attempt only: a retry after the server has received the mail would send it again.
+        var mailResult = await client.Create("maildetails").PostJsonAsync(details).ReceiveString();
 
         return mailResult;
 			}

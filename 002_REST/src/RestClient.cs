@@ -27,7 +27,7 @@ namespace REST
                 return uri.AppendPathSegments(segments).WithBasicAuth(properties.Username, properties.Password);
             }
             
-            return new FlurlClient(uri.AppendPathSegments(segments).ToString()).Request();
+            return new FlurlRequest(uri.AppendPathSegments(segments));
         }
 
        /// <summary>
