@@ -130,12 +130,12 @@ namespace ValidationForm
             if (args.PropertyName.Equals(nameof(CheckedItem<MailRecipient>.Checked)))
             {
                 var existing = _checkedItems.FirstOrDefault(c => c.Name == item.WrappedItem.Name);
-                // An unchecked item is removed; an item not yet stored is added. A checked item
-                // already known by name is left alone.
+                // An unchecked item is removed; a checked item not yet stored is added. A checked
+                // item already known by name is left alone.
                 if (existing != null && !item.Checked)
                 {
                     _checkedItems.Remove(existing);
-                } else if (existing == null)
+                } else if (existing == null && item.Checked)
                 {
                     _checkedItems.Add(item.WrappedItem);
                 }

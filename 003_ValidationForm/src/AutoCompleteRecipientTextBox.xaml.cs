@@ -121,6 +121,13 @@ namespace ValidationForm
             }
             catch (System.Exception ex)
             {
+                // A newer query replaced this one, so its cancel or failure must not close the
+                // newer query's popup.
+                if (!ReferenceEquals(cts, _cts))
+                {
+                    return;
+                }
+
                 Log.Error(ex, "Recipient typeahead lookup failed");
                 ClosePopup();
                 return;

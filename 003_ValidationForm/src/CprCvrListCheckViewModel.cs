@@ -152,6 +152,11 @@ namespace ValidationForm
             get { 
                 return _checkDataCommand ?? (_checkDataCommand = new RelayCommand(p =>
                            {
+                               // While a registry check runs, its worker still fills the list.
+                               if (NgDpValidationProgressVisible)
+                               {
+                                   return;
+                               }
                                // Cleared before the null check, so a check with no file loaded
                                // still empties the previous valid registry results.
                                _validNgDpData.Clear();
@@ -159,10 +164,10 @@ namespace ValidationForm
                                {
                                    return;
                                }
-                               // Entries can be split by semicolon, comma or line break; empty
-                               // pieces are dropped. Example: "1234567890;;12345678" gives two
-                               // entries.
-                               List<string> inputList = LoadedData.Split(new[] {";", ",", Environment.NewLine}, StringSplitOptions.RemoveEmptyEntries).ToList();
+                               // Entries can be split by semicolon, comma or line break (CRLF or
+                               // LF); empty pieces are dropped. Example: "1234567890;;12345678"
+                               // gives two entries.
+                               List<string> inputList = LoadedData.Split(new[] {";", ",", "\r\n", "\n"}, StringSplitOptions.RemoveEmptyEntries).ToList();
 
                                if (string.IsNullOrWhiteSpace(_orgCvr))
                                {
@@ -288,13 +293,17 @@ namespace ValidationForm
             {
                 return _checkDataSyntaxOnlyCommand ?? (_checkDataSyntaxOnlyCommand = new RelayCommand(p =>
                 {
+                    if (NgDpValidationProgressVisible)
+                    {
+                        return;
+                    }
                     _validNgDpData.Clear();
                     if (LoadedData == null)
                     {
                         return;
                     }
                     // Same splitting and cleaning as the registry check, but without any lookup.
-                    var distinct = LoadedData.Split(new[] { ";",",", Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries).Select(e => e.Replace("-","").Trim()).Distinct().ToList();
+                    var distinct = LoadedData.Split(new[] { ";",",", "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries).Select(e => e.Replace("-","").Trim()).Distinct().ToList();
                     // Valid means eight or ten characters that parse as a long. Example:
                     // "12345678" passes, "1234567A" fails.
                     var elementsToCheck = distinct.Where(i => (i.Length == 10 || i.Length == 8) && long.TryParse(i, out var _)).ToList();

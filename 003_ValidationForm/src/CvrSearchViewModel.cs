@@ -26,7 +26,8 @@ namespace ValidationForm
 		private ICommand _checkCommand;
 		private ICommand _cancelCommand;
 		/// <summary>
-		/// Replaced on every search, so Cancel only reaches the most recently started lookup.
+		/// Replaced on every search after the earlier lookup is cancelled, so Cancel only reaches the
+		/// most recently started lookup.
 		/// </summary>
 		private CancellationTokenSource cancellationToken;
 
@@ -123,20 +124,25 @@ namespace ValidationForm
 					_checkCommand = new RelayCommand(p =>
 					{
 						Progress = true;
-						cancellationToken = new CancellationTokenSource();
+						cancellationToken?.Cancel();
+						var source = cancellationToken = new CancellationTokenSource();
 						// The continuation runs whether the lookup completes, faults or is
-						// cancelled.
+						// cancelled; a lookup that a newer search replaced changes nothing.
 						_ngDpLookup.LookupOrganisationsAsync(SearchString, _orgCvr, cancellationToken).ContinueWith(s =>
 						{
+							if (source != cancellationToken)
+							{
+								return;
+							}
 							Progress = false;
 							// Selection is cleared on every outcome so OK cannot return an item
 							// from an earlier result list.
 							SelectedCvrSearchItem = null;
 							if (s.Exception != null)
 							{
-								// A cancelled search is recognised by its inner exception's
-								// message. It is not logged and keeps the previous list.
-								if ((s.Exception.InnerException?.Message ?? "").Contains("A task was canceled"))
+								// A cancelled search is recognised by its own source having been
+								// cancelled. It is not logged and keeps the previous list.
+								if (source.IsCancellationRequested)
 								{
 									ErrorMessage = "Søgning annulleret!";
 									return;

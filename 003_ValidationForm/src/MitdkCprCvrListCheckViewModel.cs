@@ -146,6 +146,11 @@ namespace ValidationForm
                     ?? (_checkDataCommand = new RelayCommand(
                         p =>
                         {
+                            // While an online check runs, its worker still fills the list.
+                            if (MitdkValidationProgressVisible)
+                            {
+                                return;
+                            }
                             // Cleared before the null check so a stale result never survives a new
                             // run.
                             _validMitdkData.Clear();
@@ -154,9 +159,9 @@ namespace ValidationForm
                                 return;
                             }
 
-                            // Splits on semicolon, comma or CRLF; lone LF line breaks are not
-                            // separators, and elements are not trimmed on this path.
-                            var inputList = LoadedData.Split(new[] { ";", ",", "\r\n" }, System.StringSplitOptions.RemoveEmptyEntries).ToList();
+                            // Splits on semicolon, comma, CRLF or LF; elements are not trimmed on
+                            // this path.
+                            var inputList = LoadedData.Split(new[] { ";", ",", "\r\n", "\n" }, System.StringSplitOptions.RemoveEmptyEntries).ToList();
                             
                             // Without an organisation CVR the whole list goes to the search
                             // provider, which returns the invalid entries; valid ones are the
@@ -279,6 +284,10 @@ namespace ValidationForm
                        ?? (_checkDataSyntaxOnlyCommand = new RelayCommand(
                            p =>
                            {
+                               if (MitdkValidationProgressVisible)
+                               {
+                                   return;
+                               }
                                _validMitdkData.Clear();
                                if (LoadedData == null)
                                {
@@ -286,7 +295,7 @@ namespace ValidationForm
                                }
                                // Same normalisation as the online check, but the result depends
                                // only on length 8 or 10 and being all digits to long.TryParse.
-                               var elementsToCheck = LoadedData.Split(new[] { ";", ",", "\r\n" }, System.StringSplitOptions.RemoveEmptyEntries)
+                               var elementsToCheck = LoadedData.Split(new[] { ";", ",", "\r\n", "\n" }, System.StringSplitOptions.RemoveEmptyEntries)
                                     .Select(e => e.Replace("-", "").Trim()).Distinct().ToList();
                                var validElements = elementsToCheck
                                    .Where(i => ((i.Length == 8 || i.Length == 10) && long.TryParse(i, out _))).ToList();

@@ -104,23 +104,26 @@ namespace ValidationForm
                         p =>
                         {
                             Progress = true;
-                            // A new source is made per search; CancelCommand only cancels the
-                            // latest one, and older searches still running can no longer be
-                            // cancelled.
-                            cancellationToken = new CancellationTokenSource();
+                            // A new source is made per search after the earlier search is
+                            // cancelled; CancelCommand only cancels the latest one.
+                            cancellationToken?.Cancel();
+                            var source = cancellationToken = new CancellationTokenSource();
                             // The continuation runs on whatever thread the task scheduler picks,
                             // so these property setters may fire off the UI thread.
                             _mitdkLookup.LookupOrganisationsAsync(SearchString, _orgCvr, cancellationToken).ContinueWith(s =>
                             {
+                                // A search that a newer one replaced changes nothing.
+                                if (source != cancellationToken)
+                                {
+                                    return;
+                                }
                                 Progress = false;
                                 SelectedCvrSearchItem = null;
                                 if (s.Exception != null)
                                 {
-                                    // Cancellation is detected by matching the inner exception
-                                    // message text; if it changes, a cancel is logged and reported
-                                    // as an unexpected error.
-                                    var exceptionMessage = s.Exception.InnerException?.Message ?? "";
-                                    if (exceptionMessage.Contains("A task was canceled"))
+                                    // Cancellation is detected by this search's own source having
+                                    // been cancelled.
+                                    if (source.IsCancellationRequested)
                                     {
                                         ErrorMessage = "Søgning annulleret!";
                                         // On cancel the previous result list is kept, whereas

@@ -139,10 +139,10 @@ namespace ValidationForm
 
                 if (_messageHeaderInfo.SignatureInfo.DueDateTime.HasValue)
                 {
-                    // Loading always takes the local date minus one day. This mirrors the
-                    // end-of-day save, which stores the day after the chosen date, so that value
-                    // shows the chosen date again.
-                    var mitdkSignatureDueDateTime = _messageHeaderInfo.SignatureInfo.DueDateTime.Value.ToLocalTime().Date.AddDays(-1);
+                    // Loading takes the local date, minus one day in end-of-day mode. This mirrors
+                    // the end-of-day save, which stores the day after the chosen date, so that
+                    // value shows the chosen date again.
+                    var mitdkSignatureDueDateTime = _messageHeaderInfo.SignatureInfo.DueDateTime.Value.ToLocalTime().Date.AddDays(MitdkShowHourOfDay ? 0 : -1);
                     MitdkSignatureDueDate = mitdkSignatureDueDateTime;
                     if (MitdkShowHourOfDay)
                     {
@@ -248,6 +248,7 @@ namespace ValidationForm
                         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("MitdkAcceptedContactPointsEnabled"));
                         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("MitdkMoveUpButtonVisible"));
                         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("MitdkMoveDownButtonVisible"));
+                        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(SaveAndReturnVisible)));
                     };
 
                     _startMitdkCprCvrListCheckCommand = new RelayCommand(action, p => true);

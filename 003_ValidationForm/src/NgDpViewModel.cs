@@ -264,6 +264,8 @@ namespace ValidationForm
                         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("NgDpNotificationEnabled"));
                         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("NgDpContactPointEnabled"));
                         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("NgDpAcceptedContactPointsEnabled"));
+                        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("SaveAndReturnVisible"));
+                        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("NgDpCvrorCprNumberLabel"));
                     }
 
                     , (p) =>
@@ -1167,7 +1169,7 @@ namespace ValidationForm
         {
             var isPublic = SendingOrganisationSelectedIsPublic();
 
-            var title = isPublic ? "CPR/CVR" : "CPR";
+            var title = isPublic ? "CPR/CVR" : "CVR";
 
             // Any exception during the check becomes a generic failure message and is logged.
             try
@@ -1251,8 +1253,8 @@ namespace ValidationForm
                         // else, or a missing subscription, is logged with the full lookup result
                         // and translated for the user.
                         if (lookupCprInDigitalPost.MailboxSubscription == null ||
-                            !lookupCprInDigitalPost.MailboxSubscription.PublicRegistrationStatus
-                                .Equals("REGISTERED", StringComparison.InvariantCultureIgnoreCase))
+                            !"REGISTERED".Equals(lookupCprInDigitalPost.MailboxSubscription.PublicRegistrationStatus,
+                                StringComparison.InvariantCultureIgnoreCase))
                         {
                             Log.Error($"Failed to lookup {NgDpCvrOrCprNumber}: " +
                                       JsonConvert.SerializeObject(lookupCprInDigitalPost, Formatting.Indented));

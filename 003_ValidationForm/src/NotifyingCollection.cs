@@ -24,14 +24,12 @@ namespace ValidationForm
 
         public void AddNotifyingItem(T item)
         {
-            base.Add(item);
-            // Invoked without a null check, so ItemPropertyChanged must be subscribed before any
-            // item raises PropertyChanged.
-            PropertyChangedEventHandler d = (a, b) => ItemPropertyChanged(item, this, b);
-            item.PropertyChanged += d;
-            // Dictionary.Add throws on a duplicate item, but only after base.Add has already put
-            // it in the list and the handler is attached.
+            PropertyChangedEventHandler d = (a, b) => ItemPropertyChanged?.Invoke(item, this, b);
+            // Dictionary.Add throws on a duplicate item before it is put in the list or the
+            // handler is attached.
             _eventHandlers.Add(item, d);
+            base.Add(item);
+            item.PropertyChanged += d;
         }
 
         public void AddNotifyingItems(IEnumerable<T> items)
@@ -44,10 +42,10 @@ namespace ValidationForm
 
         public void InsertNotifyingItem(int index, T item)
         {
-            base.Insert(index, item);
-            PropertyChangedEventHandler d = (a, b) => ItemPropertyChanged(item, this, b);
-            item.PropertyChanged += d;
+            PropertyChangedEventHandler d = (a, b) => ItemPropertyChanged?.Invoke(item, this, b);
             _eventHandlers.Add(item, d);
+            base.Insert(index, item);
+            item.PropertyChanged += d;
         }
 
         public void InsertNotifyingItems(int index, IEnumerable<T> items)

@@ -142,9 +142,10 @@ namespace ValidationForm
             // continuation.
             sendersTask.ContinueWith(r =>
             {
-                // On failure the loading label switches to the error text and nothing else below
-                // runs, so Senders and the sub-view models stay unset; initialization still ends.
-                if (r.Exception != null)
+                // On failure or cancel the loading label switches to the error text and nothing else
+                // below runs, so Senders and the sub-view models stay unset; initialization still
+                // ends.
+                if (r.Exception != null || r.IsCanceled)
                 {
                     Log.Error(r.Exception, "Failed load SecureMailBoxes via REST API");
                     LoadingLabel = _uiStringProvider.GetString("status_loading_error").Result;
@@ -1739,14 +1740,13 @@ namespace ValidationForm
         {
             foreach (var entity in entities)
             {
-                // SingleOrDefault throws if the DP list holds the same address twice, ignoring
-                // case.
-                var existing = _currentDP.SingleOrDefault(c => entity.Equals(c.Address, StringComparison.InvariantCultureIgnoreCase));
-                if (existing != null)
+                // Every DP row with the address, ignoring case, is marked.
+                var existing = _currentDP.Where(c => entity.Equals(c.Address, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                if (existing.Any())
                 {
                     // Marks the entry as a valid e-Boks recipient without looking it up, using the
                     // result of the list check.
-                    existing.SetDone(new MailInfo() { EboksInfo = new EboksInfo() { }, IsEboks = true, MailAddress = entity });
+                    existing.ForEach(e => e.SetDone(new MailInfo() { EboksInfo = new EboksInfo() { }, IsEboks = true, MailAddress = entity }));
                 }
                 else
                 {

@@ -257,9 +257,8 @@ namespace ValidationForm.ModernUi
         }
 
         /// <summary>
-        /// Ids are "channel-index" positions in the list that was mapped. When blank rows are
-        /// dropped, indexes shift against the underlying collection, which ResolveRecipient indexes
-        /// directly.
+        /// Ids are "channel-index" positions in the underlying collection, which ResolveRecipient
+        /// indexes directly, also when blank rows are dropped.
         /// </summary>
         private static IList<RecipientDto> MapRecipients(IEnumerable<MailWrapper> recipients, string channel, bool includeEmptyRows)
         {
@@ -273,7 +272,7 @@ namespace ValidationForm.ModernUi
                 var item = items[i];
                 result.Add(new RecipientDto
                 {
-                    Id = channel + "-" + i.ToString(),
+                    Id = channel + "-" + all.IndexOf(item).ToString(),
                     Channel = channel,
                     Address = item.Address ?? string.Empty,
                     AddressType = item.AddressType.ToString(),
