@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Windows;
-using Microsoft.Web.WebView2.Wpf;
 using Model;
 using Model.Mitdk.Dto;
 

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using ValidationForm;
 using Model;
 using Model.Logic;
 using System.IO;

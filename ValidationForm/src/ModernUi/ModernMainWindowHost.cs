@@ -5,7 +5,6 @@ using Model;
 using Model.NgDP;
 using Model.Mitdk;
 using Newtonsoft.Json.Linq;
-using ValidationForm;
 
 namespace ValidationForm.ModernUi
 {
