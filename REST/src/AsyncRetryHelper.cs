@@ -43,8 +43,8 @@ namespace REST
                 catch (Exception ex)
                 {
                   // Waits grow linearly: 100 ms, then 1100 ms, then 2100 ms.
-                  var retry_in = 100 + (i * 1000);
-                  Log.Warning(ex, string.Format("AddIn RestURL is not responding (Retry in {0} ms)", retry_in));
+                  var retryIn = 100 + (i * 1000);
+                  Log.Warning(ex, string.Format("AddIn RestURL is not responding (Retry in {0} ms)", retryIn));
 
                   if (i == retryCount)
                     {
@@ -52,7 +52,7 @@ namespace REST
                     }
                     
                   // Thread.Sleep blocks the calling thread for the delay.
-                  Thread.Sleep(100 + (i * 1000));
+                  Thread.Sleep(retryIn);
                 }
             }
             // Reached only when retryCount is negative, because the last pass always returns or

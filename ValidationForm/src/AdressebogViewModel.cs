@@ -71,12 +71,12 @@ namespace ValidationForm
         /// </summary>
         public ICommand SearchCommand => _searchCommand ?? (_searchCommand = new RelayCommand(p =>
                                               {
-                                                  var newCol = new NotifyingCollection<CheckedItem<MailRecipient>>();
+                                                  var newResults = new NotifyingCollection<CheckedItem<MailRecipient>>();
                                                   _currentResults.ItemPropertyChanged -= CollectionListener;
                                                   Action<NotifyingCollection<CheckedItem<MailRecipient>>> updateAction = 
-                                                      itms =>
+                                                      results =>
                                                       {
-                                                          _currentResults = itms;
+                                                          _currentResults = results;
                                                           _currentResults.ItemPropertyChanged += CollectionListener;
                                                           PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("ItemsSource"));
                                                       };
@@ -84,7 +84,7 @@ namespace ValidationForm
                                                   // checked, all ticked.
                                                   if (string.IsNullOrWhiteSpace(SearchText))
                                                   {
-                                                      newCol.AddNotifyingItems(_checkedItems.Select(r =>
+                                                      newResults.AddNotifyingItems(_checkedItems.Select(r =>
                                                       {
                                                           var item = new CheckedItem<MailRecipient>
                                                           {
@@ -94,7 +94,7 @@ namespace ValidationForm
                                                           };
                                                           return item;
                                                       }).ToList());
-                                                      updateAction(newCol);
+                                                      updateAction(newResults);
                                                   }
                                                   else
                                                   {
@@ -103,7 +103,7 @@ namespace ValidationForm
                                                       // has the same name.
                                                       _searchProvider.DoSearch(SearchText).ContinueWith(t =>
                                                       {
-                                                          newCol.AddNotifyingItems(t.Result.Select(r =>
+                                                          newResults.AddNotifyingItems(t.Result.Select(r =>
                                                           {
                                                               var item = new CheckedItem<MailRecipient>
                                                               {
@@ -113,7 +113,7 @@ namespace ValidationForm
                                                               };
                                                               return item;
                                                           }).ToList());
-                                                          updateAction(newCol);
+                                                          updateAction(newResults);
                                                       });                                                      
                                                   }
                                               }, p =>  !string.IsNullOrWhiteSpace(SearchText)));

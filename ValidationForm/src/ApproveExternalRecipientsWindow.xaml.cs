@@ -149,7 +149,7 @@ namespace ValidationForm
             StoreViewInfo();
         }
 
-        private void Button_Click_1(object sender, System.Windows.RoutedEventArgs e)
+        private void Button_Cancel_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             DialogResult = false;
             StoreViewInfo();

@@ -52,7 +52,7 @@ namespace ValidationForm
             DialogResult = true;
         }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void Button_Cancel_Click(object sender, RoutedEventArgs e)
         {
             DialogResult = false;
         }

@@ -29,7 +29,7 @@ namespace ValidationForm
 		/// Replaced on every search after the earlier lookup is cancelled, so Cancel only reaches the
 		/// most recently started lookup.
 		/// </summary>
-		private CancellationTokenSource cancellationToken;
+		private CancellationTokenSource _cancellationTokenSource;
 
 		public CvrSearchViewModel(INgDpLookup ngDpLookup, string searchString, string orgCvr)
 		{
@@ -124,13 +124,13 @@ namespace ValidationForm
 					_checkCommand = new RelayCommand(p =>
 					{
 						Progress = true;
-						cancellationToken?.Cancel();
-						var source = cancellationToken = new CancellationTokenSource();
+						_cancellationTokenSource?.Cancel();
+						var source = _cancellationTokenSource = new CancellationTokenSource();
 						// The continuation runs whether the lookup completes, faults or is
 						// cancelled; a lookup that a newer search replaced changes nothing.
-						_ngDpLookup.LookupOrganisationsAsync(SearchString, _orgCvr, cancellationToken).ContinueWith(s =>
+						_ngDpLookup.LookupOrganisationsAsync(SearchString, _orgCvr, _cancellationTokenSource).ContinueWith(s =>
 						{
-							if (source != cancellationToken)
+							if (source != _cancellationTokenSource)
 							{
 								return;
 							}
@@ -177,9 +177,9 @@ namespace ValidationForm
 					_cancelCommand = new RelayCommand(p =>
 					{
 						// Before the first search there is no source, so Cancel does nothing.
-						if (cancellationToken != null)
+						if (_cancellationTokenSource != null)
 						{
-							cancellationToken.Cancel();
+							_cancellationTokenSource.Cancel();
 						}
 					});
 				}

@@ -44,19 +44,19 @@ namespace ValidationForm
             IRecipientValidator validator, Task<IEnumerable<SecureMailBox>> sendersTask, INgDpLookup ngDpLookup, NgDpMessageHeaderInfo ngDpMessageHeaderInfo, IMitdkLookup mitdkLookup, MitdkMessageHeaderInfo mitdkMessageHeaderInfo, string subject, bool onlyInternalRecipientsAllowedNgDp, bool onlyInternalRecipientsAllowedMitdk, List<string> mainDocumentList, Tuple<string, MailAddressType>[] initialReceivers = null, IOutlookRecipientSync recipientSync = null,
             bool rmsEncryptionActive = false, string rmsEncryptionLabelName = null, IRecipientSuggestionSource suggestionSource = null)
         {
-            MainWindow model = new MainWindow();
+            MainWindow window = new MainWindow();
 
-            model._access = dataAccess;
-            model._uiStringProvider = uiStringProvider;
-            model._searchProvider = searchProvider;
-            model._viewModel = new ViewModel(version, dataAccess, uiStringProvider, searchProvider, validator, sendersTask, ngDpLookup, ngDpMessageHeaderInfo, mitdkLookup, mitdkMessageHeaderInfo, subject, onlyInternalRecipientsAllowedNgDp, onlyInternalRecipientsAllowedMitdk, model, mainDocumentList, initialReceivers, rmsEncryptionActive, rmsEncryptionLabelName, true, suggestionSource);
-            model._viewModel.RecipientSync = recipientSync;
+            window._access = dataAccess;
+            window._uiStringProvider = uiStringProvider;
+            window._searchProvider = searchProvider;
+            window._viewModel = new ViewModel(version, dataAccess, uiStringProvider, searchProvider, validator, sendersTask, ngDpLookup, ngDpMessageHeaderInfo, mitdkLookup, mitdkMessageHeaderInfo, subject, onlyInternalRecipientsAllowedNgDp, onlyInternalRecipientsAllowedMitdk, window, mainDocumentList, initialReceivers, rmsEncryptionActive, rmsEncryptionLabelName, true, suggestionSource);
+            window._viewModel.RecipientSync = recipientSync;
             // The window size and tab Visibility bindings resolve against this view model.
-            model.DataContext = model._viewModel;
-            model._viewModel.WaitOnInitializeDone();
-            model.AdjustView();
+            window.DataContext = window._viewModel;
+            window._viewModel.WaitOnInitializeDone();
+            window.AdjustView();
 
-            return model;
+            return window;
         }
 
         /// <summary>

@@ -20,10 +20,10 @@ namespace ValidationForm
 
         public static MitdkCprCvrListCheckWindow CreateInstance(IRecipientSearchProvider searchProvider, IMitdkLookup mitdkLookup, string mailAddress, string orgCvr)
         {
-            var portalWindow = new MitdkCprCvrListCheckWindow();
-            portalWindow._viewModel = new MitdkCprCvrListCheckViewModel(searchProvider, mitdkLookup, mailAddress, orgCvr);
-            portalWindow.DataContext = portalWindow._viewModel;
-            return portalWindow;
+            var window = new MitdkCprCvrListCheckWindow();
+            window._viewModel = new MitdkCprCvrListCheckViewModel(searchProvider, mitdkLookup, mailAddress, orgCvr);
+            window.DataContext = window._viewModel;
+            return window;
         }
 
         public MitdkCprCvrListCheckWindow()
@@ -50,7 +50,7 @@ namespace ValidationForm
             this.DialogResult = true;
         }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void Button_Cancel_Click(object sender, RoutedEventArgs e)
         {
             this.DialogResult = false;
         }

@@ -92,7 +92,7 @@ namespace ValidationForm
             }
         }
 
-        private CancellationTokenSource cancellationToken;
+        private CancellationTokenSource _cancellationTokenSource;
 
         public ICommand CheckCommand
         {
@@ -105,14 +105,14 @@ namespace ValidationForm
                             Progress = true;
                             // A new source is made per search after the earlier search is
                             // cancelled; CancelCommand only cancels the latest one.
-                            cancellationToken?.Cancel();
-                            var source = cancellationToken = new CancellationTokenSource();
+                            _cancellationTokenSource?.Cancel();
+                            var source = _cancellationTokenSource = new CancellationTokenSource();
                             // The continuation runs on whatever thread the task scheduler picks,
                             // so these property setters may fire off the UI thread.
-                            _mitdkLookup.LookupOrganisationsAsync(SearchString, _orgCvr, cancellationToken).ContinueWith(s =>
+                            _mitdkLookup.LookupOrganisationsAsync(SearchString, _orgCvr, _cancellationTokenSource).ContinueWith(s =>
                             {
                                 // A search that a newer one replaced changes nothing.
-                                if (source != cancellationToken)
+                                if (source != _cancellationTokenSource)
                                 {
                                     return;
                                 }
@@ -155,9 +155,9 @@ namespace ValidationForm
                     ?? (_cancelCommand = new RelayCommand(
                         p =>
                         {
-                            if (cancellationToken != null)
+                            if (_cancellationTokenSource != null)
                             {
-                                cancellationToken.Cancel();
+                                _cancellationTokenSource.Cancel();
                             }
                         }));
             }

@@ -30,11 +30,11 @@ namespace ValidationForm
 
             // Offsets the window from the live view position, e.g. Top 200 and Left 300 become 300
             // and 435; with no info the XAML default placement is kept.
-            var liveViewInfoLiveViewInfo = liveViewInfo?.GetLiveViewInfo();
-            if (liveViewInfoLiveViewInfo != null)
+            var info = liveViewInfo?.GetLiveViewInfo();
+            if (info != null)
             {
-                searchWindow.Top = liveViewInfoLiveViewInfo.Top + 100;
-                searchWindow.Left = liveViewInfoLiveViewInfo.Left + 135;
+                searchWindow.Top = info.Top + 100;
+                searchWindow.Left = info.Left + 135;
             }
             
             // Starts a search with the initial string before the window is shown, so results can

@@ -1134,7 +1134,7 @@ namespace ValidationForm
             }
         }
 
-        private string TranslateMitdkContractResult(MitdkContact contact)
+        private string TranslateMitdkContactResult(MitdkContact contact)
         {
             // Maps a mailbox registration status to a message: EXEMPT gets its own wording, and
             // any other status is shown in brackets.

@@ -1258,7 +1258,7 @@ namespace ValidationForm
                         {
                             Log.Error($"Failed to lookup {NgDpCvrOrCprNumber}: " +
                                       JsonConvert.SerializeObject(lookupCprInDigitalPost, Formatting.Indented));
-                            NgDpContactResult = TranslateNgDpContractResult(lookupCprInDigitalPost);
+                            NgDpContactResult = TranslateNgDpContactResult(lookupCprInDigitalPost);
                             NgDpContactPoints = new ObservableCollection<ContactPointWrapperDto>();
                             return;
                         }
@@ -1343,7 +1343,7 @@ namespace ValidationForm
         /// "EXEMPT", ignoring case, gets its own message. Other statuses are shown in brackets, and
         /// a missing status gives a plain failure message.
         /// </summary>
-        private string TranslateNgDpContractResult(Model.NgDP.Contact contact)
+        private string TranslateNgDpContactResult(Model.NgDP.Contact contact)
         {
             if (!string.IsNullOrWhiteSpace(contact?.MailboxSubscription?.PublicRegistrationStatus))
             {

@@ -120,13 +120,13 @@ namespace ValidationForm
             // This blocks the constructor until the string provider answers.
             LoadingLabel = _uiStringProvider.GetString("status_loading_rest").Result;
 
-            var tupleItems = initialReceivers?.ToArray();
+            var smReceivers = initialReceivers?.ToArray();
             // The DP list always starts with no initial addresses. InitializeList then gives it a
             // single blank row, unless RMS is active.
-            var tupleItems2 = new Tuple<String, MailAddressType>[0];
+            var dpReceivers = new Tuple<String, MailAddressType>[0];
 
-            _currentSM = InitializeList(tupleItems);
-            _currentDP = InitializeList(tupleItems2);
+            _currentSM = InitializeList(smReceivers);
+            _currentDP = InitializeList(dpReceivers);
 
             // With a sensitivity label the recipients cannot be edited here. Blank rows would then
             // only be dead input fields, so they are stripped from both lists.
@@ -444,29 +444,29 @@ namespace ValidationForm
         /// </summary>
         private NotifyingCollection<MailWrapper> InitializeList(Tuple<String, MailAddressType>[] initialItems)
         {
-            var newWrapper = new NotifyingCollection<MailWrapper>();
+            var recipients = new NotifyingCollection<MailWrapper>();
 
             if (initialItems == null || initialItems.Length == 0)
             {
                 if (!_rmsEncryptionActive)
-                    newWrapper.AddNotifyingItem(new MailWrapper(_dataAccess.ExternalRecipientsRequireApproval, _dataAccess.ExternalRecipientsTlsDisplayInYellow) { AddressType = MailAddressType.To });
+                    recipients.AddNotifyingItem(new MailWrapper(_dataAccess.ExternalRecipientsRequireApproval, _dataAccess.ExternalRecipientsTlsDisplayInYellow) { AddressType = MailAddressType.To });
             }
             else
             {
-                newWrapper.AddNotifyingItems(initialItems.Select(s => new MailWrapper(_dataAccess.ExternalRecipientsRequireApproval, _dataAccess.ExternalRecipientsTlsDisplayInYellow) { Address = s.Item1, AddressType = s.Item2 }).ToList());
+                recipients.AddNotifyingItems(initialItems.Select(s => new MailWrapper(_dataAccess.ExternalRecipientsRequireApproval, _dataAccess.ExternalRecipientsTlsDisplayInYellow) { Address = s.Item1, AddressType = s.Item2 }).ToList());
 
                 if (!_rmsEncryptionActive && !initialItems.Any(i => string.IsNullOrWhiteSpace(i.Item1)))
                 {
-                    newWrapper.AddNotifyingItem(new MailWrapper(_dataAccess.ExternalRecipientsRequireApproval, _dataAccess.ExternalRecipientsTlsDisplayInYellow) { AddressType = MailAddressType.To });
+                    recipients.AddNotifyingItem(new MailWrapper(_dataAccess.ExternalRecipientsRequireApproval, _dataAccess.ExternalRecipientsTlsDisplayInYellow) { AddressType = MailAddressType.To });
                 }
             }
 
 
             // MailWrapperChanged keeps the single blank row in place as addresses are typed or
             // cleared.
-            newWrapper.ItemPropertyChanged += MailWrapperChanged;
+            recipients.ItemPropertyChanged += MailWrapperChanged;
 
-            return newWrapper;
+            return recipients;
         }
 
         private static void RemoveEmptyRecipientRows(NotifyingCollection<MailWrapper> owner)

@@ -6,13 +6,13 @@ namespace ValidationForm.Components
     {
         public ListViewScroll()
         {
-            SelectionChanged += ListBoxScroll_SelectionChanged;
+            SelectionChanged += ListViewScroll_SelectionChanged;
         }
 
         /// <summary>
         /// Brings each new selection into view, including selections set from code.
         /// </summary>
-        private void ListBoxScroll_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void ListViewScroll_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             ScrollIntoView(SelectedItem);
         }
