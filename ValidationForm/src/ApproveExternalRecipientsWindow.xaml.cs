@@ -24,7 +24,7 @@ namespace ValidationForm
             MailWrapper[] addressesToApprove,
             IOutlookRecipientSync recipientSync = null,
             Action<MailWrapper> onRemoveFromParent = null,
-            Func<System.Collections.Generic.IReadOnlyList<System.Tuple<string, MailAddressType, Model.MailInfo>>> getRecipientsForSync = null,
+            Func<System.Collections.Generic.IReadOnlyList<Tuple<string, MailAddressType, Model.MailInfo>>> getRecipientsForSync = null,
             bool rmsEncryptionActive = false,
             string rmsEncryptionLabelName = null)
         {
@@ -77,7 +77,7 @@ namespace ValidationForm
 
             try
             {
-                File.WriteAllText(filePath, JsonConvert.SerializeObject(viewInfo, Newtonsoft.Json.Formatting.Indented), System.Text.Encoding.UTF8);
+                File.WriteAllText(filePath, JsonConvert.SerializeObject(viewInfo, Formatting.Indented), System.Text.Encoding.UTF8);
             }
             catch (Exception ex)
             {
@@ -149,7 +149,7 @@ namespace ValidationForm
             StoreViewInfo();
         }
 
-        private void Button_Cancel_Click(object sender, System.Windows.RoutedEventArgs e)
+        private void Button_Cancel_Click(object sender, RoutedEventArgs e)
         {
             DialogResult = false;
             StoreViewInfo();

@@ -19,11 +19,11 @@ namespace ValidationForm
 {
     public class NgDpViewModel : INotifyPropertyChanged
     {
-        private Model.IDataAccess _dataAccess;
+        private IDataAccess _dataAccess;
         private readonly string _subject;
         private readonly ILiveViewInfo _viewInfo;
-        private readonly Model.IUiStringProvider _uiStringProvider;
-        private readonly Model.IRecipientSearchProvider _searchProvider;
+        private readonly IUiStringProvider _uiStringProvider;
+        private readonly IRecipientSearchProvider _searchProvider;
         private bool initializedWithReplyAllowed = false;
 
         #region NgDpVariables
@@ -61,7 +61,7 @@ namespace ValidationForm
 
         #region Ctor and Init 
 
-        public NgDpViewModel(Model.IDataAccess dataAccess, string subject, ILiveViewInfo viewInfo,
+        public NgDpViewModel(IDataAccess dataAccess, string subject, ILiveViewInfo viewInfo,
             INgDpLookup ngDpLookup, NgDpMessageHeaderInfo ngDpMessageHeaderInfo,
             IUiStringProvider uiStringProvider, IRecipientSearchProvider searchProvider, SecureMailBox secureMailBox,
             List<string> mainDocumentList)
@@ -101,7 +101,7 @@ namespace ValidationForm
                     {
                         messageUUID = "#MESSAGEUUID#",
                         Sender = new Sender(),
-                        Recipient = new Dk.Digst.Digital.Post.Memolib.Model.Recipient()
+                        Recipient = new Recipient()
                     }
                 };
                 // This must be read before SelectedSender is assigned, because the SelectedSender
@@ -1072,7 +1072,7 @@ namespace ValidationForm
                     _messageHeaderInfo.Recipients = NgDpAcceptedContactPoints.Select(n => new NgDpRecipient
                     {
                         MessageUuid = Guid.NewGuid().ToString(),
-                        Recipient = new Dk.Digst.Digital.Post.Memolib.Model.Recipient
+                        Recipient = new Recipient
                         {
                             ContactPoint = n.Item,
                             idType = n.Id.Length == 10 ? "CPR" : "CVR",
@@ -1343,7 +1343,7 @@ namespace ValidationForm
         /// "EXEMPT", ignoring case, gets its own message. Other statuses are shown in brackets, and
         /// a missing status gives a plain failure message.
         /// </summary>
-        private string TranslateNgDpContactResult(Model.NgDP.Contact contact)
+        private string TranslateNgDpContactResult(Contact contact)
         {
             if (!string.IsNullOrWhiteSpace(contact?.MailboxSubscription?.PublicRegistrationStatus))
             {

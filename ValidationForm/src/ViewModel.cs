@@ -29,7 +29,7 @@ namespace ValidationForm
         private const string lastSenderFile = "LastSender.txt";
 
         private ObservableCollection<SecureMailBox> _mailBoxes;
-        private Task<System.Collections.Generic.IEnumerable<SecureMailBox>> _sendersTask;
+        private Task<IEnumerable<SecureMailBox>> _sendersTask;
 
         private readonly INgDpLookup _ngDpLookup;
         private readonly IMitdkLookup _mitdkLookup;
@@ -50,7 +50,7 @@ namespace ValidationForm
         private NotifyingCollection<MailWrapper> _currentSM;
         private NotifyingCollection<MailWrapper> _currentDP;
 
-        private Model.SecureMailBox _selectedSender;
+        private SecureMailBox _selectedSender;
         private string _version;
 
         private bool _requestEboksSignature;
@@ -82,7 +82,7 @@ namespace ValidationForm
 
         private string _selectedMainDocument;
 
-        public ViewModel(String version, IDataAccess dataAccess, IUiStringProvider uiStringProvider, IRecipientSearchProvider searchProvider, IRecipientValidator validator, Task<System.Collections.Generic.IEnumerable<SecureMailBox>> sendersTask, Model.INgDpLookup ngDpLookup, Model.NgDP.NgDpMessageHeaderInfo ngDpMessageHeaderInfo, Model.IMitdkLookup mitdkLookup, Model.Mitdk.MitdkMessageHeaderInfo mitdkMessageHeaderInfo, string subject, bool onlyInternalRecipientsAllowedNgdP, bool onlyInternalRecipientsAllowedMitdk, ILiveViewInfo viewInfo, System.Collections.Generic.List<string> mainDocumentList, System.Tuple<String, MailAddressType>[] initialReceivers = null, bool rmsEncryptionActive = false, string rmsEncryptionLabelName = null, bool isFullGui = false, IRecipientSuggestionSource suggestionSource = null)
+        public ViewModel(String version, IDataAccess dataAccess, IUiStringProvider uiStringProvider, IRecipientSearchProvider searchProvider, IRecipientValidator validator, Task<IEnumerable<SecureMailBox>> sendersTask, INgDpLookup ngDpLookup, NgDpMessageHeaderInfo ngDpMessageHeaderInfo, IMitdkLookup mitdkLookup, MitdkMessageHeaderInfo mitdkMessageHeaderInfo, string subject, bool onlyInternalRecipientsAllowedNgdP, bool onlyInternalRecipientsAllowedMitdk, ILiveViewInfo viewInfo, List<string> mainDocumentList, Tuple<String, MailAddressType>[] initialReceivers = null, bool rmsEncryptionActive = false, string rmsEncryptionLabelName = null, bool isFullGui = false, IRecipientSuggestionSource suggestionSource = null)
         {
             _rmsEncryptionActive = rmsEncryptionActive;
             _rmsEncryptionLabelName = rmsEncryptionLabelName;
@@ -191,32 +191,32 @@ namespace ValidationForm
 
         public bool RecipientTypeaheadEnabled => _dataAccess.RecipientTypeaheadEnabled;
 
-        public Task<System.Collections.Generic.IReadOnlyList<AddressSuggestion>> GetRecipientSuggestionsAsync(string query, CancellationToken ct)
+        public Task<IReadOnlyList<AddressSuggestion>> GetRecipientSuggestionsAsync(string query, CancellationToken ct)
         {
             // The result is always a list, never null, so a caller can enumerate it directly.
             // Typeahead being off, having no source, or a query that ShouldQuery rejects all give
             // an empty list.
             if (!RecipientTypeaheadEnabled || _suggestionSource == null || !RecipientSuggestionBuilder.ShouldQuery(query, 2))
             {
-                return Task.FromResult<System.Collections.Generic.IReadOnlyList<AddressSuggestion>>(new System.Collections.Generic.List<AddressSuggestion>());
+                return Task.FromResult<IReadOnlyList<AddressSuggestion>>(new List<AddressSuggestion>());
             }
 
             // The lookup runs synchronously and is returned as an already-completed task. The
             // cancellation token is not consulted.
             try
             {
-                return Task.FromResult<System.Collections.Generic.IReadOnlyList<AddressSuggestion>>(RecipientSuggestionBuilder.BuildFiltered(_suggestionSource.GetCandidates(), query, 8, 2));
+                return Task.FromResult<IReadOnlyList<AddressSuggestion>>(RecipientSuggestionBuilder.BuildFiltered(_suggestionSource.GetCandidates(), query, 8, 2));
             }
             catch (Exception ex)
             {
                 Log.Error(ex, "Recipient typeahead lookup failed for query '{Query}'", query);
-                return Task.FromResult<System.Collections.Generic.IReadOnlyList<AddressSuggestion>>(new System.Collections.Generic.List<AddressSuggestion>());
+                return Task.FromResult<IReadOnlyList<AddressSuggestion>>(new List<AddressSuggestion>());
             }
         }
 
         bool IAddressSuggestionProvider.SuggestionsEnabled => RecipientTypeaheadEnabled;
 
-        Task<System.Collections.Generic.IReadOnlyList<AddressSuggestion>> IAddressSuggestionProvider.GetSuggestionsAsync(string query, CancellationToken ct)
+        Task<IReadOnlyList<AddressSuggestion>> IAddressSuggestionProvider.GetSuggestionsAsync(string query, CancellationToken ct)
         {
             return GetRecipientSuggestionsAsync(query, ct);
         }
@@ -318,7 +318,7 @@ namespace ValidationForm
         /// mailbox if configured, then the configured default address. Last comes the remembered
         /// sender, unless sender selection is disabled.
         /// </summary>
-        private void RestoreLastSender(Model.NgDP.NgDpMessageHeaderInfo ngDpMessageHeaderInfo, Model.Mitdk.MitdkMessageHeaderInfo mitdkMessageHeaderInfo)
+        private void RestoreLastSender(NgDpMessageHeaderInfo ngDpMessageHeaderInfo, MitdkMessageHeaderInfo mitdkMessageHeaderInfo)
         {
             try
             {
@@ -697,7 +697,7 @@ namespace ValidationForm
             var invalidEboksAddresses = _currentDP.Where(c => !string.IsNullOrWhiteSpace(c.Address) && (c.Status == RetrievalStatus.DoneNotValid || c.Status == RetrievalStatus.Error)).ToList();
             // Under internal-only rules, every DP address counts as not internal, along with SM
             // addresses that have no retrieved data.
-            var dpNotInternal = _onlyInternalRecipientsAllowed ? _currentSM.Where(c => !string.IsNullOrWhiteSpace(c.Address) && !(c.RetrievedData?.IsInternalDomain ?? false)).Concat(_currentDP.Where(c => !string.IsNullOrWhiteSpace(c.Address))).ToList() : new System.Collections.Generic.List<MailWrapper>();
+            var dpNotInternal = _onlyInternalRecipientsAllowed ? _currentSM.Where(c => !string.IsNullOrWhiteSpace(c.Address) && !(c.RetrievedData?.IsInternalDomain ?? false)).Concat(_currentDP.Where(c => !string.IsNullOrWhiteSpace(c.Address))).ToList() : new List<MailWrapper>();
 
             if (!unsecureMails.Any() && !invalidEboksAddresses.Any() && !dpNotInternal.Any())
             {
@@ -707,30 +707,30 @@ namespace ValidationForm
             var error = string.Empty;
             if (unsecureMails.Any())
             {
-                error = "Der kan ikke sendes sikkert til følgende mailadresser:" + System.Environment.NewLine;
-                error += string.Join(System.Environment.NewLine, unsecureMails.Select(m => m.Address));
-                error += System.Environment.NewLine;
+                error = "Der kan ikke sendes sikkert til følgende mailadresser:" + Environment.NewLine;
+                error += string.Join(Environment.NewLine, unsecureMails.Select(m => m.Address));
+                error += Environment.NewLine;
                 // The log carries each address with its tooltip detail. The user text lists
                 // addresses only.
-                var errorToLog = string.Join(System.Environment.NewLine, unsecureMails.Select(m => m.Address + (!string.IsNullOrWhiteSpace(m.ToolTip) ? " : " + m.ToolTip : string.Empty)));
-                Log.Warning("Unsecure mail adresses with details: " + System.Environment.NewLine + errorToLog);
+                var errorToLog = string.Join(Environment.NewLine, unsecureMails.Select(m => m.Address + (!string.IsNullOrWhiteSpace(m.ToolTip) ? " : " + m.ToolTip : string.Empty)));
+                Log.Warning("Unsecure mail adresses with details: " + Environment.NewLine + errorToLog);
             }
 
             if (invalidEboksAddresses.Any())
             {
-                error += "Der kan ikke sendes til følgende e-Boks modtager:" + System.Environment.NewLine;
-                error += string.Join(System.Environment.NewLine, invalidEboksAddresses.Select(m => m.Address));
-                error += System.Environment.NewLine;
+                error += "Der kan ikke sendes til følgende e-Boks modtager:" + Environment.NewLine;
+                error += string.Join(Environment.NewLine, invalidEboksAddresses.Select(m => m.Address));
+                error += Environment.NewLine;
 
-                var errorToLog = string.Join(System.Environment.NewLine, invalidEboksAddresses.Select(m => m.Address + (!string.IsNullOrWhiteSpace(m.ToolTip) ? " : " + m.ToolTip : string.Empty)));
-                Log.Warning("Invalid e-Boks recipeints with details: " + System.Environment.NewLine + errorToLog);
+                var errorToLog = string.Join(Environment.NewLine, invalidEboksAddresses.Select(m => m.Address + (!string.IsNullOrWhiteSpace(m.ToolTip) ? " : " + m.ToolTip : string.Empty)));
+                Log.Warning("Invalid e-Boks recipeints with details: " + Environment.NewLine + errorToLog);
             }
 
             if (dpNotInternal.Any())
             {
-                error += "Der kan ikke sendes til følgende modtager da de ikke er interne og mailen indeholder Digital Post informationer:" + System.Environment.NewLine;
-                error += string.Join(System.Environment.NewLine, dpNotInternal.Select(m => m.Address));
-                error += System.Environment.NewLine;
+                error += "Der kan ikke sendes til følgende modtager da de ikke er interne og mailen indeholder Digital Post informationer:" + Environment.NewLine;
+                error += string.Join(Environment.NewLine, dpNotInternal.Select(m => m.Address));
+                error += Environment.NewLine;
             }
 
             return error;
@@ -825,7 +825,7 @@ namespace ValidationForm
             }
         }
 
-        public System.Collections.Generic.List<string> MainDocumentList { get; set; }
+        public List<string> MainDocumentList { get; set; }
 
         public bool SupportMainDocument { get
             {
@@ -1092,7 +1092,7 @@ namespace ValidationForm
                     }
                     // Re-evaluates command CanExecute after each row, because enablement depends
                     // on row status.
-                    System.Windows.Input.CommandManager.InvalidateRequerySuggested();
+                    CommandManager.InvalidateRequerySuggested();
                 }
 
                 //Reorder addresses so the one in error will be at the top
@@ -1629,13 +1629,13 @@ namespace ValidationForm
             }
         }
 
-        public System.Collections.Generic.List<EboksMaterialType> CvrMaterialNumbers
+        public List<EboksMaterialType> CvrMaterialNumbers
         {
             get
             {
                 if (SelectedSender == null)
                 {
-                    return new System.Collections.Generic.List<EboksMaterialType>();
+                    return new List<EboksMaterialType>();
                 }
 
                 // A material type with no Order sorts after all ordered ones, because it is
@@ -1655,13 +1655,13 @@ namespace ValidationForm
             }
         }
 
-        public System.Collections.Generic.List<EboksMaterialType> CprMaterialNumbers
+        public List<EboksMaterialType> CprMaterialNumbers
         {
             get
             {
                 if (SelectedSender == null)
                 {
-                    return new System.Collections.Generic.List<EboksMaterialType>();
+                    return new List<EboksMaterialType>();
                 }
 
                 return SelectedSender.EboksMaterialTypes.Where(e => e.Cpr).OrderBy(e => e.Order.GetValueOrDefault(int.MaxValue)).ThenBy(e => e.Name).ToList();
@@ -1735,7 +1735,7 @@ namespace ValidationForm
             return _currentSM.All(w => string.IsNullOrWhiteSpace(w.Address) || (w.RetrievedData?.IsInternalDomain ?? false)) && _currentDP.All(w => string.IsNullOrWhiteSpace(w.Address));
         }
 
-        public void ForceValidItems(System.Collections.Generic.List<string> entities)
+        public void ForceValidItems(List<string> entities)
         {
             foreach (var entity in entities)
             {

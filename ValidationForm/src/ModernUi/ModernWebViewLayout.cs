@@ -102,7 +102,7 @@ namespace ValidationForm.ModernUi
                 Top = layout.Top,
                 Width = layout.Width,
                 Height = layout.Height,
-                State = (int)System.Windows.WindowState.Normal,
+                State = (int)WindowState.Normal,
                 VirtualScreenHeight = layout.VirtualScreenHeight,
                 VirtualScreenWidth = layout.VirtualScreenWidth
             };
