@@ -84,15 +84,11 @@ namespace ValidationForm
                                                   // checked, all ticked.
                                                   if (string.IsNullOrWhiteSpace(SearchText))
                                                   {
-                                                      newResults.AddNotifyingItems(_checkedItems.Select(r =>
+                                                      newResults.AddNotifyingItems(_checkedItems.Select(r => new CheckedItem<MailRecipient>
                                                       {
-                                                          var item = new CheckedItem<MailRecipient>
-                                                          {
-                                                              Text = r.Name,
-                                                              Checked = true,
-                                                              WrappedItem = r
-                                                          };
-                                                          return item;
+                                                          Text = r.Name,
+                                                          Checked = true,
+                                                          WrappedItem = r
                                                       }).ToList());
                                                       updateAction(newResults);
                                                   }
@@ -103,15 +99,11 @@ namespace ValidationForm
                                                       // has the same name.
                                                       _searchProvider.DoSearch(SearchText).ContinueWith(t =>
                                                       {
-                                                          newResults.AddNotifyingItems(t.Result.Select(r =>
+                                                          newResults.AddNotifyingItems(t.Result.Select(r => new CheckedItem<MailRecipient>
                                                           {
-                                                              var item = new CheckedItem<MailRecipient>
-                                                              {
-                                                                  Text = r.Name,
-                                                                  Checked = _checkedItems.Any(c => c.Name == r.Name),
-                                                                  WrappedItem = r
-                                                              };
-                                                              return item;
+                                                              Text = r.Name,
+                                                              Checked = _checkedItems.Any(c => c.Name == r.Name),
+                                                              WrappedItem = r
                                                           }).ToList());
                                                           updateAction(newResults);
                                                       });                                                      

@@ -310,7 +310,7 @@ namespace ValidationForm
                     ValidData = elementsToCheck.JoinToString(";");
                     // Exactly the complement of the valid filter, so every distinct entry lands in
                     // one of the two lists.
-                    InvalidData = distinct.Where(i => (i.Length != 10 && i.Length != 8) || !long.TryParse(i, out var _)).ToList().JoinToString(";");
+                    InvalidData = distinct.Where(i => (i.Length != 10 && i.Length != 8) || !long.TryParse(i, out var _)).JoinToString(";");
                 }));
             }
         }

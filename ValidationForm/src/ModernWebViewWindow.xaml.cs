@@ -152,7 +152,7 @@ namespace ValidationForm
                     {
                         // Only an explicit Cancel maps to false; every other host result closes as
                         // true.
-                        DialogResult = _host.DialogResult == ValidationForm.DialogResult.Cancel ? false : true;
+                        DialogResult = _host.DialogResult != ValidationForm.DialogResult.Cancel;
                         Close();
                     }));
                 }

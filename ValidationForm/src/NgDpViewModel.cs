@@ -774,7 +774,7 @@ namespace ValidationForm
         /// <summary>
         /// This only counts characters against 160. The length is not limited here.
         /// </summary>
-        public string NgDpSmsNotificationLabel => string.Format("{0}", (string.IsNullOrEmpty(_ngDpNotification)) ? "SMS Notifikation (0/160)" : "SMS Notifikation (" + _ngDpNotification.Length + "/160)");
+        public string NgDpSmsNotificationLabel => string.IsNullOrEmpty(_ngDpNotification) ? "SMS Notifikation (0/160)" : "SMS Notifikation (" + _ngDpNotification.Length + "/160)";
 
         public string NgDpNotification
         {
@@ -1085,8 +1085,8 @@ namespace ValidationForm
                     }).ToList();
                 }
 
-                // For a new header the message id is the placeholder itself, so this finds the
-                // entry tagged at line 985 on later reads and does not add another.
+                // For a new header the message id is the placeholder itself, so later reads find the
+                // entry tagged below and do not add another.
                 var replyData = _messageHeaderInfo.MessageHeader.ReplyData
                     ?.FirstOrDefault(r => r.messageUUID == _messageHeaderInfo.MessageHeader.messageUUID);
                 if (replyData == null)

@@ -115,18 +115,15 @@ namespace ValidationForm
                 // The main document is "body.pdf" if present, matched case-insensitively, and
                 // otherwise the first entry. If the list is null or empty, SelectedMainDocument
                 // stays null.
-                SelectedMainDocument = MainDocumentList.FirstOrDefault(d => d.Equals("body.pdf".ToLowerInvariant(),StringComparison.InvariantCultureIgnoreCase)) ?? MainDocumentList.First();
+                SelectedMainDocument = MainDocumentList.FirstOrDefault(d => d.Equals("body.pdf", StringComparison.InvariantCultureIgnoreCase)) ?? MainDocumentList.First();
             }
             // This blocks the constructor until the string provider answers.
             LoadingLabel = _uiStringProvider.GetString("status_loading_rest").Result;
 
-            var smReceivers = initialReceivers?.ToArray();
+            _currentSM = InitializeList(initialReceivers);
             // The DP list always starts with no initial addresses. InitializeList then gives it a
             // single blank row, unless RMS is active.
-            var dpReceivers = new Tuple<String, MailAddressType>[0];
-
-            _currentSM = InitializeList(smReceivers);
-            _currentDP = InitializeList(dpReceivers);
+            _currentDP = InitializeList(new Tuple<String, MailAddressType>[0]);
 
             // With a sensitivity label the recipients cannot be edited here. Blank rows would then
             // only be dead input fields, so they are stripped from both lists.

@@ -59,7 +59,7 @@ namespace Model.Logic
 
                 // The configured default mailbox is used only when From is the user's own
                 // configured mailbox and a default is set.
-                if (!selectedSenders.Any(_ => true) &&
+                if (!selectedSenders.Any() &&
                     from.Equals(ownConfiguredMailbox, StringComparison.InvariantCultureIgnoreCase) &&
                     !string.IsNullOrWhiteSpace(defaultSelectedMailbox))
                 {
@@ -67,14 +67,14 @@ namespace Model.Logic
                 }
 
                 // Fallback to the sender whose address matches From, ignoring case.
-                if (!selectedSenders.Any(_ => true))
+                if (!selectedSenders.Any())
                 {
                     selectedSenders = safeSenders.Where(r => r.MailAddress.Equals(from, StringComparison.InvariantCultureIgnoreCase)).ToList();
                 }
 
                 // Last resort picks the sender first by Name; an empty safeSenders list leaves the
                 // result empty without an error.
-                if (!selectedSenders.Any(_ => true))
+                if (!selectedSenders.Any())
                 {
                     selectedSenders = safeSenders.OrderBy(s => s.Name).Take(1).ToList();
                 }
