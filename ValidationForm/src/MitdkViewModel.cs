@@ -84,7 +84,7 @@ namespace ValidationForm
                 {
                     MessageHeader = new MessageHeader
                     {
-                        messageUUID = "#MESSAGEUUID#", Sender = new Sender(), Recipient = new Recipient()
+                        messageUUID = MitdkUtility.MessageUuidTag, Sender = new Sender(), Recipient = new Recipient()
                     }
                 };
                 // New messages take the reply default from configuration. Existing ones take it
@@ -323,7 +323,7 @@ namespace ValidationForm
                 .OrderBy(c => c.DisplayName));
             // The entry written by the header getter carries the placeholder UUID, so this finds
             // the reply settings this window saved before.
-            var replyData = _messageHeaderInfo.MessageHeader.ReplyData?.FirstOrDefault(r => r.messageUUID == "#MESSAGEUUID#");
+            var replyData = _messageHeaderInfo.MessageHeader.ReplyData?.FirstOrDefault(r => r.messageUUID == MitdkUtility.MessageUuidTag);
             if (replyData != null)
             {
                 MitdkSelectedReplyContactPoint = MitdkReplyContactPoints?.FirstOrDefault(n =>
@@ -911,7 +911,7 @@ namespace ValidationForm
                     }
                 }
 
-                replyData.messageUUID = "#MESSAGEUUID#";
+                replyData.messageUUID = MitdkUtility.MessageUuidTag;
                 _messageHeaderInfo.MessageHeader.reply = MitdkAllowReply;
                 if (MitdkAllowReply)
                 {
@@ -931,7 +931,7 @@ namespace ValidationForm
                         // reopened.
                         replyData.AdditionalReplyData = new[]
                         {
-                            new AdditionalReplyData { label = "DPGLINKID", value = _dataAccess.OwnConfiguredMailbox }
+                            new AdditionalReplyData { label = MitdkUtility.MessageReplyLinkIdTag, value = _dataAccess.OwnConfiguredMailbox }
                         };
                     }
                     else
@@ -1159,7 +1159,7 @@ namespace ValidationForm
 
         private bool MitdkCheckDeliverToOwnMailbox(MessageHeader header)
         {
-            return header?.ReplyData?.FirstOrDefault(r => r.messageUUID == header.messageUUID)?.AdditionalReplyData?.FirstOrDefault(d => d.label == "DPGLINKID") != null;
+            return header?.ReplyData?.FirstOrDefault(r => r.messageUUID == header.messageUUID)?.AdditionalReplyData?.FirstOrDefault(d => d.label == MitdkUtility.MessageReplyLinkIdTag) != null;
         }
 
         public void MitdkAddContact()
